@@ -181,8 +181,7 @@ internal sealed class DiagnosticForm : Form
     {
       // Collect runs on a thread-pool thread so the dialog stays responsive; after the await,
       // execution resumes on the UI thread, which is why the controls are set directly.
-      Func<string> worker = delegate { return Checks.Collect(installer, options); };
-      report.Text = await Task.Run(worker);
+      report.Text = await Task.Run(delegate { return Checks.Collect(installer, options); });
       copy.Enabled = save.Enabled = true;
       status.Text = L("Hazır. Raporu kopyalayıp destek görüşmesine gönderebilirsin.", "Ready. Copy the report and share it in your support conversation.");
     }
